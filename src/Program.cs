@@ -102,9 +102,10 @@ namespace marker
                     int s = Seek(e.X, e.Y);
                     if (s == m)
                     {
-                        // Keeps the square's top-left corner on the image, because removal later
-                        // indexes the brightness table from that corner.
-                        if (x >= 0 && y >= 0)
+                        // Keeps the whole square that removal repaints on the image, because
+                        // removal indexes the brightness table from x, y to x + 2 * l + 1.
+                        if (x >= 0 && y >= 0 && x + 2 * l + 1 < bitmap.Width &&
+                            y + 2 * l + 1 < bitmap.Height)
                         {
                             // Add returns m when all 100 slots are in use; no marker is drawn
                             // then.

@@ -72,13 +72,13 @@ namespace marker
             }
 
             /// <summary>
-            /// Rebuilds the brightness table on every repaint; clicking to remove a marker reads
-            /// it, so it must be filled before any removal.
+            /// Rebuilds the brightness table on every repaint, then redraws the markers; clicking
+            /// to remove a marker reads the table, so it must be filled before any removal.
             /// </summary>
             private void Form1_Paint(object sender, PaintEventArgs gr)
             {
                 result = new float[bitmap.Height][];
-                g = CreateGraphics();
+                g = gr.Graphics;
                 for (int i = 0; i < bitmap.Height; i++)
                 {
                     result[i] = new float[bitmap.Width];
@@ -87,9 +87,13 @@ namespace marker
                         Color c = bitmap.GetPixel(j, i);
                         result[i][j] = c.GetBrightness();
                         int Tint = (int)(result[i][j] * 255);
-                        g.FillRectangle(new SolidBrush(Color.FromArgb(Tint, Tint, Tint)), j, i, 1, 1);
+                        using (SolidBrush b = new SolidBrush(Color.FromArgb(Tint, Tint, Tint)))
+                            g.FillRectangle(b, j, i, 1, 1);
                     }
                 }
+                for (int i = 0; i < m; i++)
+                    if (markerp[i] == 1)
+                        g.DrawRectangle(Pens.Red, markerx[i] - l, markery[i] - l, 2 * l + 1, 2 * l + 1);
             }
 
             private void Form1_MouseClick(object sender, MouseEventArgs e)
@@ -111,7 +115,7 @@ namespace marker
                             // then.
                             int j = Add(e.X, e.Y);
                             if (j<m)
-                                g.DrawRectangle(new Pen(Color.Red), x, y, 2 * l + 1, 2 * l + 1);
+                                g.DrawRectangle(Pens.Red, x, y, 2 * l + 1, 2 * l + 1);
                             
                         }
                     }
@@ -125,13 +129,15 @@ namespace marker
                             for (int j = x; j <= x + 2 * l + 1; j++)
                             {
                                 int Tint = (int)(result[i][j] * 255);
-                                g.FillRectangle(new SolidBrush(Color.FromArgb(Tint, Tint, Tint)), j, i, 1, 1);
+                                using (SolidBrush b = new SolidBrush(Color.FromArgb(Tint, Tint, Tint)))
+                                    g.FillRectangle(b, j, i, 1, 1);
                             }
                         }
                         markerp[s] = 0;
                     }
                 }
                 result[0][0] = result[0][0];
+                g.Dispose();
             }
             /// <summary>
             /// Reuses the first freed slot, so file order is slot order, not click order.

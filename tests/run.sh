@@ -16,8 +16,10 @@ start() {
   (echo $n | timeout 120 mono "$exe" >out.txt 2>&1) & P=$!
   W=; for i in $(seq 60); do W=$(wmctrl -l 2>/dev/null | awk -v t="$T" '$0 ~ t {print $1}'); [ -n "$W" ] && break; sleep 0.5; done
   eval "$(xwininfo -id "$W" | awk '/Absolute upper-left X/{print "AX="$4} /Absolute upper-left Y/{print "AY="$4}')"
-  for i in $(seq 40); do [ "$(pix 299 199)" = $G ] && break; sleep 0.5; done
+  shown
 }
+# shown: waits until the image's last pixel is painted.
+shown() { for i in $(seq 40); do [ "$(pix 299 199)" = $G ] && break; sleep 0.5; done; }
 pix() { import -window root shot.png; convert shot.png -format "%[pixel:p{$((AX+$1)),$((AY+$2))}]" info:; }
 # click X Y [BUTTON]: waits afterwards, as two clicks on one spot within half a second are a double click.
 click() { xdotool mousemove --window "$W" $1 $2 click ${3:-1}; sleep 0.7; }
@@ -28,6 +30,8 @@ start 1 image1.bmp '#00ff00'
 check "window shows image1 in grayscale" "$(pix 150 100)" $G
 click 100 100
 check "placed marker's outline" "$(pix 95 95) $(pix 106 106)" "$R $R"
+xdotool windowminimize --sync "$W"; sleep 0.5; wmctrl -i -a "$W"; sleep 0.5; shown; sleep 0.5
+check "outline redrawn when the window is restored" "$(pix 95 95) $(pix 106 106)" "$R $R"
 click 200 150; click 102 101
 check "removed marker's outline repainted" "$(pix 95 95) $(pix 106 106)" "$G $G"
 finish 1; check "points1.txt after two placed and one removed" "$F" $'0001\n0200 0150'

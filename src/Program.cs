@@ -136,7 +136,6 @@ namespace marker
                         markerp[s] = 0;
                     }
                 }
-                result[0][0] = result[0][0];
                 g.Dispose();
             }
             /// <summary>

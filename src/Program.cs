@@ -48,7 +48,7 @@ namespace marker
             int w = SystemInformation.PrimaryMonitorSize.Width;
             int h = SystemInformation.PrimaryMonitorSize.Height;
             int m, l;
-            System.Drawing.Graphics g;
+            Graphics g;
             Bitmap bitmap = new Bitmap("image" + n + ".bmp");
             float[][] result;
 
